@@ -5,6 +5,10 @@ using System.Resources;
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Sunny.UI;
 
 namespace Obsalin
 {
@@ -83,6 +87,39 @@ namespace Obsalin
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private DateTime lastUpdate;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private long myObsaLinId;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int accountId;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string openingUrl;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string data;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int countData;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int statusCode;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int sessLastProceed;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private DateTime sessLastUTC;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int countNewMessages;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private List<MyObsaLinSchedule> sessions;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string lastVersion;
 
         /// <summary>
         /// Every property below stores what it is given. Nothing checks for null, range or
@@ -374,6 +411,149 @@ namespace Obsalin
             }
         }
 
+        public long MyObsaLinId
+        {
+            get
+            {
+                return myObsaLinId;
+            }
+
+            set
+            {
+                myObsaLinId = value;
+            }
+        }
+
+        public int AccountId
+        {
+            get
+            {
+                return accountId;
+            }
+
+            set
+            {
+                accountId = value;
+            }
+        }
+
+        public string OpeningUrl
+        {
+            get
+            {
+                return openingUrl;
+            }
+
+            set
+            {
+                openingUrl = value;
+            }
+        }
+
+        public string Data
+        {
+            get
+            {
+                return data;
+            }
+
+            set
+            {
+                data = value;
+            }
+        }
+
+        public int CountData
+        {
+            get
+            {
+                return countData;
+            }
+
+            set
+            {
+                countData = value;
+            }
+        }
+
+        public int StatusCode
+        {
+            get
+            {
+                return statusCode;
+            }
+
+            set
+            {
+                statusCode = value;
+            }
+        }
+
+        public int SessLastProceed
+        {
+            get
+            {
+                return sessLastProceed;
+            }
+
+            set
+            {
+                sessLastProceed = value;
+            }
+        }
+
+        public DateTime SessLastUTC
+        {
+            get
+            {
+                return sessLastUTC;
+            }
+
+            set
+            {
+                sessLastUTC = value;
+            }
+        }
+
+        public int CountNewMessages
+        {
+            get
+            {
+                return countNewMessages;
+            }
+
+            set
+            {
+                countNewMessages = value;
+            }
+        }
+
+        public List<MyObsaLinSchedule> Sessions
+        {
+            get
+            {
+                return sessions;
+            }
+
+            set
+            {
+                sessions = value;
+            }
+        }
+
+        public string LastVersion
+        {
+            get
+            {
+                return lastVersion;
+            }
+
+            set
+            {
+                lastVersion = value;
+            }
+        }
+
         /// <summary>
         /// Sets every field, so a new session never holds null strings or lists. Only code, name
         /// and cfg come from the caller, and they are not checked.
@@ -408,6 +588,11 @@ namespace Obsalin
             JmlIgnored = 0;
             // Stamped in UTC, so compare it only with other UTC times.
             LastUpdate = DateTime.UtcNow;
+            // The stored-session values start empty too; InitalSession fills them from the database.
+            OpeningUrl = "";
+            Data = "";
+            LastVersion = "";
+            Sessions = new List<MyObsaLinSchedule>();
         }
 
         /// <summary>
@@ -421,6 +606,24 @@ namespace Obsalin
             Logs = logs;
             // LastUpdate records when the lists were swapped in, in UTC.
             LastUpdate = DateTime.UtcNow;
+        }
+
+        /// <summary>
+        /// Restores this tool's stored session for the account into this object: settings, category,
+        /// limit, options, targets, logs, state, and the results from Data. True once the session is
+        /// ready, whether one was stored or this one stays new.
+        /// </summary>
+        public async Task<bool> InitalSession(int accountId, string cookiesKey)
+        {
+            AccountId = accountId;
+            var rows = await Server.ObsalinServer.ListAll<AppsSession>(nameof(AppsSession.Id), accountId.ToString(), BaseConfig<AppConfig>.Current.SQLiteQur);
+            var stored = rows.FirstOrDefault(r => r.Code == Code && !string.IsNullOrEmpty(r.Data));
+            if (stored != null)
+            {
+                JsonConvert.PopulateObject(stored.Data, this, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+                if (!string.IsNullOrEmpty(Data)) Results = JsonConvert.DeserializeObject<List<Lead>>(Data);
+            }
+            return true;
         }
     }
 }

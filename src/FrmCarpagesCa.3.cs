@@ -1,7 +1,6 @@
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Newtonsoft.Json;
-using Obsalin.Shared;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
@@ -297,6 +296,43 @@ namespace Obsalin
             public FrmCarpagesCa Owner;
             private bool awaitingCompletion;
             private TaskAwaiter<bool> currentAwaiter;
+
+            /// <summary>Awaits the list phase's step for the loaded page; when the phase is over, the details follow.</summary>
+            public void MoveNext()
+            {
+                try
+                {
+                    if (State != 0)
+                    {
+                        currentAwaiter = Owner.CollectTargets().GetAwaiter();
+                        if (!currentAwaiter.IsCompleted)
+                        {
+                            State = 0;
+                            awaitingCompletion = true;
+                            var runner = this;
+                            Builder.AwaitUnsafeOnCompleted(ref currentAwaiter, ref runner);
+                            return;
+                        }
+                    }
+
+                    State = -1;
+                    awaitingCompletion = false;
+                    if (currentAwaiter.GetResult()) Owner.GetDetail();
+                }
+                catch (Exception ex)
+                {
+                    State = -2;
+                    Builder.SetException(ex);
+                    return;
+                }
+
+                State = -2;
+                Builder.SetResult();
+            }
+
+            public void SetStateMachine(IAsyncStateMachine stateMachine)
+            {
+            }
         }
     }
 }

@@ -22,8 +22,6 @@ namespace Obsalin
 
     using Newtonsoft.Json;
 
-    using Serenity;
-
     using Mapster;
 
     using WebView2.DevTools.Dom;

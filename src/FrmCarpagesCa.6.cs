@@ -1,12 +1,13 @@
 using Microsoft.Web.WebView2.Core;
 using Sunny.UI;
 using System;
+using System.Threading.Tasks;
 namespace Obsalin
 {
     public partial class FrmCarpagesCa : FrmWithCallBack
     {
         #region Event
-        private async void FrmCarpagesCa_Load(object sender, EventArgs e)
+        private async Task TryClearBrowsingData()
         {
             try
             {
@@ -33,9 +34,13 @@ namespace Obsalin
         {
             try
             {
-                this.Invoke(new Action(async () =>
+                if (!Session.IsProcessing)
                 {
-                }));
+                    await this.Browser.SetIsObsalinDtBtn(Session.MyObsaLinId > 0);
+                    await Browser.ReloadObsalinDataCount(Sunny.UI.BaseConfig<AppConfig>.Current.ObsaLinListEdHdgCarpagesCa);
+                    this.Invoke(new Action(() => { LblData.Text = "Data: " + Browser.ObsalinDataCount; }));
+                    this.Invoke(new Action(() => { PopLoading.Visible = false; }));
+                }
             }
             catch (Exception ex)
             {
@@ -48,9 +53,14 @@ namespace Obsalin
             int Step = 0;
             try
             {
-                this.Invoke(new Action(async () =>
+                this.Driver = Browser.Driver;
+                this.Driver.LoadingStateChanged += OnLoadingStateChanged;
+                this.Driver.LoadingStateChanged += (sender, e) => { if (e.IsLoaded) Progres.Value = 0; };
+                this.Driver.ScriptNotify += OnDriverScriptNotify;
+                if (Session.OpeningUrl.Contains(Sunny.UI.BaseConfig<AppConfig>.Current.ObsaLinApiPath))
                 {
-                }));
+                    this.Invoke(new Action(() => { Session.IsProcessing = false; StopScrape(); OnUrlChanged(this, Session.OpeningUrl); }));
+                }
             }
             catch (Exception ex)
             {

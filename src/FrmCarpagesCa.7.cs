@@ -8,7 +8,7 @@ namespace Obsalin
 {
     public partial class FrmCarpagesCa : FrmWithCallBack
     {
-        private async void BtnProses_Click(object sender, EventArgs e)
+        private async void StartScrape()
         {
             int step = 0;
             try

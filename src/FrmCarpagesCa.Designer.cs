@@ -1,4 +1,3 @@
-using Obsalin.Rendering.Forms;
 using Sunny.UI;
 using System;
 using System.ComponentModel;
@@ -38,6 +37,7 @@ namespace Obsalin {
       this.MnActions = new UIContextMenuStrip();
       this.MnClearCache = new ToolStripMenuItem();
       this.MnTest = new ToolStripMenuItem();
+      this.btnSearch = new UIButton();
       ((ISupportInitialize) this.MainContainer).BeginInit();
       this.MainContainer.Panel2.SuspendLayout();
       this.MainContainer.SuspendLayout();
@@ -103,6 +103,7 @@ namespace Obsalin {
       this.TabProcess.Controls.Add(this.IsLoadImages);
       this.TabProcess.Controls.Add(this.BtnProses);
       this.TabProcess.Controls.Add(this.Progres);
+      this.TabProcess.Controls.Add(this.btnSearch);
       this.TabProcess.Location = new Point(0, 0);
       this.TabProcess.Name = "";
       this.TabProcess.Size = new Size(960, 178);
@@ -438,6 +439,23 @@ namespace Obsalin {
       this.Progres.Text = "";
       this.Progres.Visible = false;
       this.Progres.ZoomScaleRect = new Rectangle(0, 0, 0, 0);
+      this.btnSearch.Cursor = Cursors.Hand;
+      this.btnSearch.FillColor = Color.FromArgb(0, 190, 172);
+      this.btnSearch.FillColor2 = Color.FromArgb(0, 190, 172);
+      this.btnSearch.FillHoverColor = Color.FromArgb(51, 203, 189);
+      this.btnSearch.FillPressColor = Color.FromArgb(0, 152, 138);
+      this.btnSearch.FillSelectedColor = Color.FromArgb(0, 152, 138);
+      this.btnSearch.Font = new Font("", 10.5f);
+      this.btnSearch.Location = new Point(492, 62);
+      this.btnSearch.MinimumSize = new Size(1, 1);
+      this.btnSearch.Name = "btnSearch";
+      this.btnSearch.RectColor = Color.FromArgb(0, 190, 172);
+      this.btnSearch.Size = new Size(151, 33);
+      this.btnSearch.Style = UIStyle.Colorful;
+      this.btnSearch.TabIndex = 12;
+      this.btnSearch.Text = "";
+      this.btnSearch.ZoomScaleRect = new Rectangle(0, 0, 0, 0);
+      this.btnSearch.Click += new EventHandler(this.btnSearch_Click);
       this.TabResult.BackColor = Color.FromArgb(238, 251, 250);
       this.TabResult.Location = new Point(0, 0);
       this.TabResult.Name = "";

@@ -66,6 +66,7 @@ namespace Obsalin
 		private UIContextMenuStrip MnActions;
 		private ToolStripMenuItem MnClearCache;
 		private ToolStripMenuItem MnTest;
+		private UIButton btnSearch;
 
 		public FrmCarpagesCa(Account account, dynamic frmMenu)
 		{
@@ -155,8 +156,7 @@ namespace Obsalin
 			Waiting.Visible = true;
 			LblData.Text = "Data: " + (await Browser.GetObsalinDataCount(Sunny.UI.BaseConfig<AppConfig>.Current.ObsaLinListEdHdgCarpagesCa));
 			Waiting.Visible = false;
-			var frmOtherOption = new FrmCarpagesCaOption(this);
-			frmOtherOption.ShowDialog();
+			BtnSetting_Click(sender, e);
 		}
 		//#endregion
 
@@ -164,7 +164,7 @@ namespace Obsalin
 		//#region Contextmenu
 		private async void MnClearCache_Click(object sender, EventArgs e)
 		{
-			Session = new AppSession();
+			Session = new AppSession(ToolCode, ToolName, new AppSettings()) { AccountId = Account.Id };
 			Session.Category = string.Empty;
 			IsDebug.Checked = false;
 			IsLoadImages.Checked = true;
@@ -173,7 +173,7 @@ namespace Obsalin
 			LimitResults.Text = "0";
 			for (int i = 0; i < Category.Items.Count; i++)
 			{
-				((UITreeNode)Category.Items[i]).Checked = false;
+				if (Category.Items[i] is UITreeNode node) node.Checked = false;
 			}
 
 			Category.Text = string.Empty;
@@ -244,29 +244,6 @@ namespace Obsalin
 			catch { }
 		}
 
-		private async void OnBrowserReady()
-		{
-			if (!Session.IsProcessing)
-			{
-				await this.Browser.SetIsObsalinDtBtn(Session.MyObsaLinId > 0);
-				await Browser.ReloadObsalinDataCount(Sunny.UI.BaseConfig<AppConfig>.Current.ObsaLinListEdHdgCarpagesCa);
-				this.Invoke(new Action(() => { LblData.Text = "Data: " + Browser.ObsalinDataCount; }));
-				this.Invoke(new Action(() => { PopLoading.Visible = false; }));
-			}
-		}
-
-		private async void OnDriverInitiated()
-		{
-			this.Driver = Browser.Driver;
-			this.Driver.LoadingStateChanged += OnLoadingStateChanged;
-			this.Driver.LoadingStateChanged += (sender, e) => { if (e.IsLoaded) Progres.Value = 0; };
-			this.Driver.ScriptNotify += OnDriverScriptNotify;
-			if (Session.OpeningUrl.Contains(Sunny.UI.BaseConfig<AppConfig>.Current.ObsaLinApiPath))
-			{
-				this.Invoke(new Action(() => { Session.IsProcessing = false; StopScrape(); OnUrlChanged(this, Session.OpeningUrl); }));
-			}
-		}
-
 		private void OnResponseFiltered(object sender, ObsalinEventArgs e)
 		{
 		}
@@ -320,6 +297,7 @@ namespace Obsalin
 				Browser.BrowserReady += OnBrowserReady;
 				Browser.DriverInitiated += OnDriverInitiated;
 				Browser.ResponseFiltered += OnResponseFiltered;
+				Browser.WebView.SourceChanged += (sender, e) => OnUrlChanged(sender, Browser.WebView.Source.ToString());
 				sessFolder = 3;
 				MainContainer.Panel1.Controls.Add(Browser.WebView);
 			}
@@ -347,7 +325,7 @@ namespace Obsalin
 			{
 				this.Session.StatusCode = 2;
 				Session.SessLastProceed = 0;
-				StopScrape();
+				if (!Session.IsStopScroll) StopScrape();
 			}
 
 			if (Session.SessLastProceed <= 0)
@@ -503,6 +481,7 @@ namespace Obsalin
 					if (st > -1)
 					{
 						var snt = this.SaveToList.Nodes[st] as UITreeNode;
+						snt.Nodes.Clear();
 						for (int i = 0; i < dt.Count; i++)
 						{
 							var recAplSes = dt[i];
@@ -523,7 +502,6 @@ namespace Obsalin
 
 		public async void Start()
 		{
-			SaveSession();
 			if (await Session.InitalSession(Account.Id, Sunny.UI.BaseConfig<AppConfig>.Current.CpCaAccountCookies))
 			{
 				LblCategory.Font = UIFontStyle.Bold.ToFont(11);
@@ -538,6 +516,9 @@ namespace Obsalin
 				Result.OpenUrl = OnResultOpenUrl;
 				Result.SaveSession = SaveSession;
 				this.Result.Start();
+				TabLogs.Controls.Add(Log);
+				TabResult.Controls.Add(Result);
+				SaveSession();
 				SetupBrowser();
 				LimitResults.Text = Session.TargetLimit.ToString();
 				IsDebug.Checked = Session.IsDebug;
@@ -561,6 +542,87 @@ namespace Obsalin
 		public void ResetCount()
 		{
 			CountNewMessage = 0;
+		}
+
+		private void InitTool(Account account, object frmMenu)
+		{
+			this.Account = account;
+			this.FrmMenu = frmMenu;
+			this.Session = new AppSession(ToolCode, ToolName, new AppSettings());
+			this.Load += FrmCarpagesCa_Load;
+			this.timerSaveSetting.Elapsed += TimerSaveSetting_Tick;
+			this.timerSaveToDb.Elapsed += OnTimerSaveToDb;
+			this.SaveToList.Nodes.Add(new UITreeNode { Name = SaveMenu.Normal.ToString(), Text = SaveMenu.Normal.ToString() });
+			this.SaveToList.Nodes.Add(new UITreeNode { Name = SaveMenu.Obsalin.ToString(), Text = SaveMenu.Obsalin.ToString() });
+			App.TranslateForms.Add(this);
+			TranslateForm();
+		}
+
+		private void LinkDisabled(bool disabled)
+		{
+			this.BtnAddList.Enabled = !disabled;
+			this.BtnRefreshList.Enabled = !disabled;
+		}
+
+		private void OnUrlChanged(object sender, string url)
+		{
+			Session.OpeningUrl = url;
+		}
+
+		private void OnDriverScriptNotify(object sender, ScriptNotifyEventArgs e)
+		{
+			if (Session.IsDebug) AddLog(e.Value, "Script", true);
+		}
+
+		/// <summary>A listing page loaded during the list phase of a run: the next step of the list phase.</summary>
+		private void OnLoadingStateChanged(object sender, LoadingStateChangedEventArgs e)
+		{
+			if (e.IsLoaded && Session.IsProcessing && !string.IsNullOrEmpty(Session.LastProcess)) RunScrapeAsync();
+		}
+
+		/// <summary>
+		/// Takes a LeadTarget for each ad link of the loaded listing page not yet taken, up to TargetLimit;
+		/// while more are wanted, follows the page's next link after a random IntervalNextPage wait. True
+		/// when the list phase is over and the details come next.
+		/// </summary>
+		private async Task<bool> CollectTargets()
+		{
+			try
+			{
+				await Task.Delay(new RandomGenerator().RandomNumber(Session.Settings.IntervalListMin, Session.Settings.IntervalListMax) * 1000);
+				if (!Session.IsProcessing) return false;
+				var page = Parser.ParseDocument(await Driver.GetContentAsync());
+				var pageUrl = Browser.WebView.Source;
+				this.Progres.Visible = true;
+				this.Progres.Maximum = Session.TargetLimit;
+				foreach (var link in page.QuerySelectorAll("a[href*='/used-cars/']:not([rel=next])"))
+				{
+					if (Session.Targets.Count >= Session.TargetLimit) break;
+					var url = new Uri(pageUrl, link.GetAttribute("href")).ToString();
+					if (Session.Targets.Any(t => t.Url == url) || Result.Datas.Any(l => l.Url == url)) continue;
+					Session.Targets.Add(new LeadTarget { Name = link.TextContent.Trim(), Url = url });
+					AdvanceProgress();
+				}
+
+				AddLog(string.Format("Page {0}: {1}/{2}", Session.Page, Session.Targets.Count, Session.TargetLimit), "List", true);
+				var next = page.QuerySelector("a[rel=next], link[rel=next]")?.GetAttribute("href");
+				if (Session.Targets.Count >= Session.TargetLimit || next == null) return true;
+				int delaySec = new RandomGenerator().RandomNumber(Session.Settings.IntervalNextPageMin, Session.Settings.IntervalNextPageMax);
+				ShowWaiting(delaySec);
+				await Task.Delay(delaySec * 1000);
+				if (Session.IsProcessing)
+				{
+					Session.Page++;
+					await Browser.NavigateToAsync(new Uri(pageUrl, next).ToString());
+				}
+			}
+			catch (Exception ex)
+			{
+				AddLog(string.Format(Sunny.UI.BaseConfig<AppConfig>.Current.ErrorScraping, Session.Page, ex.Message), "List", true);
+				StopScrape();
+			}
+
+			return false;
 		}
 		//#endregion
 	}

@@ -14,7 +14,7 @@ namespace Obsalin
                 stepIndex = 2;
                 string categoryId = GetCategoryId(Session.Category);
                 stepIndex = 3;
-                string url = UrlUtama + "annonces/voitures-occasion/"+ categoryId;
+                string url = UrlUtama + "/annonces/voitures-occasion/"+ categoryId;
                 stepIndex = 4;
                 if (Browser != null)
                 {
