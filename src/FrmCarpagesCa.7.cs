@@ -78,6 +78,7 @@ namespace Obsalin
                     this.Session.IsProcessing = true;
                     this.Session.IsStopScroll = false;
                     this.BtnProses.Text = global::AppConfig.Current.Stop;
+                    this.BtnProses.Enabled = true;
                     this.Session.JmlInsert = 0;
                     this.Session.JmlUpdate = 0;
                     this.Session.JmlIgnored = 0;

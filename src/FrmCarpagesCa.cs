@@ -533,6 +533,8 @@ namespace Obsalin
 		public void Stop()
 		{
 			Session.IsProcessing = false;
+			this.timerSaveSetting.Enabled = false;
+			this.timerSaveToDb.Enabled = false;
 			this.Log?.Stop();
 			Result?.Stop();
 			Driver?.DisposeAsync();

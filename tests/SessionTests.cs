@@ -1,0 +1,70 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Obsalin.Server;
+using Sunny.UI;
+using Xunit;
+
+namespace Obsalin.Tests
+{
+    public class SessionTests
+    {
+        [Fact]
+        public void SavedListsShowTheStoredSessionsAndAddOpensThePanelForFreeAccounts()
+        {
+            using (var tool = new Tool())
+            {
+                var node = tool.CheckFirstList();
+                Assert.Equal("CarpagesCa 1", node.Text);
+                tool.Click("BtnRefreshList");
+                Tool.Wait(300);
+                Assert.Single(tool.Get<UIComboTreeView>("SaveToList").Nodes["Normal"].Nodes);
+
+                var container = tool.Get<SplitContainer>("MainContainer");
+                container.Panel2Collapsed = true;
+                tool.Call("BtnAddList_Click", null, System.EventArgs.Empty);
+                Tool.Pump(() => !container.Panel2Collapsed);
+            }
+        }
+
+        [Fact]
+        public void TheNextOpeningForTheSameAccountRestoresTheSession()
+        {
+            var database = Path.GetTempFileName();
+            using (var tool = new Tool(database))
+            {
+                tool.Get<TextBox>("LimitResults").Text = "25";
+                tool.Get<CheckBox>("IsDebug").Checked = true;
+                tool.Get<AxScrape>("Result").AddData(new Lead { Name = "Dealer A", Url = Tool.Url("used-cars/a1.html") });
+                Tool.Pump(() => ObsalinServer.ListAll<AppsSession>("Id", "1", database).Result.Single().Data.Contains("Dealer A"));
+            }
+
+            using (var tool = new Tool(database))
+            {
+                Assert.Equal(25, tool.Session.TargetLimit);
+                Assert.Equal("25", tool.Get<TextBox>("LimitResults").Text);
+                Assert.True(tool.Get<CheckBox>("IsDebug").Checked);
+                Assert.Equal("Dealer A", tool.Session.Results.Single().Name);
+            }
+
+            using (var other = new Tool(database, 2))
+            {
+                Assert.Equal(10, other.Session.TargetLimit);
+            }
+        }
+
+        [Fact]
+        public void StorageReplacesDeletesByIdAndListsByAQuotedValue()
+        {
+            var database = BaseConfig<AppConfig>.Current.SQLiteQur = Path.GetTempFileName();
+            SQLite.InsertOrReplaceAsync(new AppsSession { Id = 1, CatId = "O'Brien", SchName = "first" }).Wait();
+            SQLite.InsertOrReplaceAsync(new AppsSession { Id = 1, CatId = "O'Brien", SchName = "second" }).Wait();
+            SQLite.InsertOrReplaceAsync(new AppsSession { Id = 2, CatId = "other" }).Wait();
+            Assert.Equal("second", ObsalinServer.ListAll<AppsSession>("CatId", "O'Brien", database).Result.Single().SchName);
+
+            SQLite.DeleteByIdAsync<AppsSession>(1, database).Wait();
+            Assert.Empty(ObsalinServer.ListAll<AppsSession>("CatId", "O'Brien", database).Result);
+            Assert.Single(ObsalinServer.ListAll<AppsSession>("CatId", "other", database).Result);
+        }
+    }
+}
