@@ -24,7 +24,7 @@ namespace Obsalin
             ReadOnly = true,
             AllowUserToAddRows = false,
             RowHeadersVisible = false,
-            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells
+            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells
         };
         private readonly Timer timer = new Timer { Interval = 500 };
 

@@ -71,6 +71,7 @@ namespace Obsalin
         {
             #region Tambah I365s1_
 
+            this.IsApplyingRunningState = true;
             this.Session.IsStopScroll = true;
             this.Session.IsProcessing = false;
             this.Category.Enabled = true;
@@ -89,6 +90,7 @@ namespace Obsalin
             this.timerSaveToDb.Enabled = false;
             Session.LastUpdate = DateTime.Now;
             SaveSession(false);
+            this.IsApplyingRunningState = false;
 
             #endregion Tambah I365s1_
         }

@@ -32,6 +32,7 @@ namespace Obsalin
 		private AppSession Session;
 		private WebView2DevToolsContext Driver;
 		private bool IsLastSessionNotCompleted;
+		private bool IsApplyingRunningState;
 		private DateTime LastUpdateSession;
 		private List<string> LstStr;
 		private readonly HtmlParser Parser;
@@ -325,7 +326,7 @@ namespace Obsalin
 			{
 				this.Session.StatusCode = 2;
 				Session.SessLastProceed = 0;
-				if (!Session.IsStopScroll) StopScrape();
+				if (!IsApplyingRunningState) StopScrape();
 			}
 
 			if (Session.SessLastProceed <= 0)
@@ -461,6 +462,7 @@ namespace Obsalin
 								tn.Text = mnbSchd.FlNaCoId;
 								tn.RightText = mnbSchd.SchName;
 								tn.Type = mnbSchd.StsNoId == 0;
+								tn.Checked = this.Session.ListIds.Contains(tn.Name);
 								tn.ImageIndex = mnbSchd.StsNoId == 1 ? 1 : Sunny.UI.BaseConfig<AppConfig>.Current.TlOwnSch == mnbSchd.TlName ? 0 : 2;
 								this.Session.Sessions.Add(mnbSchd);
 								snt.Nodes.Add(tn);
@@ -491,6 +493,7 @@ namespace Obsalin
 							tn.Text = recAplSes.FlNaCoId;
 							tn.RightText = recAplSes.SchName;
 							tn.Type = recAplSes.StsNoId == 3;
+							tn.Checked = this.Session.ListIds.Contains(tn.Name);
 							tn.ImageIndex = recAplSes.StsNoId == 1 ? 1 : Sunny.UI.BaseConfig<AppConfig>.Current.TlOwnSch == recAplSes.TlName ? 1 : 0;
 							snt.Nodes.Add(tn);
 							snt.Expand();
@@ -515,6 +518,8 @@ namespace Obsalin
 				Result.StopScrape = StopScrape;
 				Result.OpenUrl = OnResultOpenUrl;
 				Result.SaveSession = SaveSession;
+				Result.Datas = Session.Results;
+				Result.AdaPerubahan = true;
 				this.Result.Start();
 				TabLogs.Controls.Add(Log);
 				TabResult.Controls.Add(Result);

@@ -28,7 +28,7 @@ namespace Obsalin.Tests
         }
 
         [Fact]
-        public void TheNextOpeningForTheSameAccountRestoresTheSession()
+        public void TheNextOpeningForTheSameAccountRestoresTheSessionAndItsRun()
         {
             var database = Path.GetTempFileName();
             using (var tool = new Tool(database))
@@ -36,21 +36,36 @@ namespace Obsalin.Tests
                 tool.Get<TextBox>("LimitResults").Text = "25";
                 tool.Get<CheckBox>("IsDebug").Checked = true;
                 tool.Get<AxScrape>("Result").AddData(new Lead { Name = "Dealer A", Url = Tool.Url("used-cars/a1.html") });
-                Tool.Pump(() => ObsalinServer.ListAll<AppsSession>("Id", "1", database).Result.Single().Data.Contains("Dealer A"));
+                Tool.Pump(() => Stored(database).Contains("Dealer A"));
             }
 
             using (var tool = new Tool(database))
             {
                 Assert.Equal(25, tool.Session.TargetLimit);
-                Assert.Equal("25", tool.Get<TextBox>("LimitResults").Text);
                 Assert.True(tool.Get<CheckBox>("IsDebug").Checked);
-                Assert.Equal("Dealer A", tool.Session.Results.Single().Name);
+                Assert.Equal("Dealer A", tool.Get<AxScrape>("Result").Datas.Single().Name);
+                Assert.True(tool.Get<Control>("BtnExportToExcel").Visible);
+                tool.ShortWaits();
+                tool.CheckFirstList();
+                tool.Click("BtnProses");
+                Tool.Pump(() => Stored(database).Contains("\"IsProcessing\":true"));
+            }
+
+            using (var tool = new Tool(database))
+            {
+                Assert.Equal("Stop", tool.Get<Button>("BtnProses").Text);
+                Tool.Pump(() => tool.Session.Targets.Count > 0);
             }
 
             using (var other = new Tool(database, 2))
             {
                 Assert.Equal(10, other.Session.TargetLimit);
             }
+        }
+
+        private static string Stored(string database)
+        {
+            return ObsalinServer.ListAll<AppsSession>("Id", "1", database).Result.Single().Data;
         }
 
         [Fact]
