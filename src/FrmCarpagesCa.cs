@@ -210,6 +210,7 @@ namespace Obsalin
 			{
 				if (StringHelper.IsNumber(this.LimitResults.Text))
 					Session.TargetLimit = System.Convert.ToInt32(this.LimitResults.Text);
+				SaveSession();
 			}
 		}
 
@@ -217,6 +218,7 @@ namespace Obsalin
 		{
 			Session.IsDebug = IsDebug.Checked;
 			if (Browser != null) Browser.Cfg.IsDebug = IsDebug.Checked;
+			SaveSession();
 		}
 
 		private void IsLoadImages_CheckedChanged(object sender, EventArgs e)

@@ -18,6 +18,9 @@ namespace Obsalin
     /// </summary>
     public static class SQLite
     {
+        private static readonly object Queue = new object();
+        private static Task pending = Task.CompletedTask;
+
         static SQLite()
         {
             SQLitePCL.Batteries_V2.Init();
@@ -87,25 +90,31 @@ namespace Obsalin
             return type.GetProperties().Where(p => p.CanWrite).ToArray();
         }
 
+        /// <summary>Runs the work off the caller's thread, after every earlier call: writes land in the order they were asked for.</summary>
         private static Task<TResult> Run<T, TResult>(string qur, Func<SqliteCommand, TResult> work)
         {
-            return Task.Run(() =>
+            lock (Queue)
             {
-                using (var connection = new SqliteConnection("Data Source=" + qur))
+                var next = pending.ContinueWith(_ =>
                 {
-                    connection.Open();
-                    using (var create = connection.CreateCommand())
+                    using (var connection = new SqliteConnection("Data Source=" + qur))
                     {
-                        create.CommandText = string.Format("CREATE TABLE IF NOT EXISTS \"{0}\" ({1})", typeof(T).Name,
-                            string.Join(", ", Columns(typeof(T)).Select(c => c.Name == "Id" ? "Id INTEGER PRIMARY KEY" : c.Name)));
-                        create.ExecuteNonQuery();
+                        connection.Open();
+                        using (var create = connection.CreateCommand())
+                        {
+                            create.CommandText = string.Format("CREATE TABLE IF NOT EXISTS \"{0}\" ({1})", typeof(T).Name,
+                                string.Join(", ", Columns(typeof(T)).Select(c => c.Name == "Id" ? "Id INTEGER PRIMARY KEY" : c.Name)));
+                            create.ExecuteNonQuery();
+                        }
+                        using (var command = connection.CreateCommand())
+                        {
+                            return work(command);
+                        }
                     }
-                    using (var command = connection.CreateCommand())
-                    {
-                        return work(command);
-                    }
-                }
-            });
+                }, TaskScheduler.Default);
+                pending = next;
+                return next;
+            }
         }
     }
 

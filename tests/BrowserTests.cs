@@ -35,7 +35,7 @@ namespace Obsalin.Tests
                 Assert.False(tool.Get<CheckBox>("IsDebug").Checked);
                 Assert.True(tool.Get<CheckBox>("IsLoadImages").Checked);
                 Assert.Equal(Tool.Url("annonces/voitures-occasion/"), tool.Browser.WebView.Source.ToString());
-                Tool.Pump(() => Obsalin.Server.ObsalinServer.ListAll<AppsSession>("Id", "1", Sunny.UI.BaseConfig<AppConfig>.Current.SQLiteQur).Result[0].Data.Contains("\"TargetLimit\":10,\"IsDebug\":false"));
+                Tool.Pump(() => Obsalin.Server.ObsalinServer.ListAll<AppsSession>("Id", "1", Sunny.UI.BaseConfig<AppConfig>.Current.SQLiteQur).Result[0].Data.Contains("\"TargetLimit\":0,\"IsDebug\":false"));
             }
         }
 

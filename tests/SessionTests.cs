@@ -35,6 +35,7 @@ namespace Obsalin.Tests
             {
                 tool.Get<TextBox>("LimitResults").Text = "25";
                 tool.Get<CheckBox>("IsDebug").Checked = true;
+                Tool.Pump(() => Stored(database).Contains("\"TargetLimit\":25,\"IsDebug\":true"));
                 tool.Get<AxScrape>("Result").AddData(new Lead { Name = "Dealer A", Url = Tool.Url("used-cars/a1.html") });
                 Tool.Pump(() => Stored(database).Contains("Dealer A"));
             }
