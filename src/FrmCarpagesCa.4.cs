@@ -168,6 +168,8 @@ namespace Obsalin
 
             var lastUrlFilter = Session.Settings.FilterUrls;
 
+            var lastSettings = Session.Settings.Adapt<AppSettings>();
+
             var setting = new FrmCarpagesCaSetting(Session);
 
             setting.Render();
@@ -194,7 +196,7 @@ namespace Obsalin
 
                 {
 
-                    Driver?.DisposeAsync();
+                    if (Driver != null) await Driver.DisposeAsync();
 
                     Browser?.DisposeBrowser();
 
@@ -209,6 +211,14 @@ namespace Obsalin
 
 
                 newUrlFilter = null;
+
+            }
+
+            else
+
+            {
+
+                Session.Settings = lastSettings;
 
             }
 

@@ -77,7 +77,7 @@ namespace Obsalin
                     {
                         this.AddLog(Obsalin.Localization.Message.CannotFindTitle, "", true);
 
-                        return;
+                        continue;
                     }
 
                     await title.EvaluateFunctionAsync("(element) => {return element.innerText}");

@@ -24,7 +24,7 @@ namespace Obsalin
                     this.BtnProses.Enabled = false;
                     step = 3;
                     this.Session.Category = this.Category.Text;
-                    this.Session.TargetLimit = Convert.ToInt32(this.LimitResults.Text);
+                    if (StringHelper.IsNumber(this.LimitResults.Text)) this.Session.TargetLimit = Convert.ToInt32(this.LimitResults.Text);
                     this.Session.IsDebug = this.IsDebug.Checked;
                     this.Session.IsLoadImage = this.IsLoadImages.Checked;
                     step = 4;
@@ -50,7 +50,7 @@ namespace Obsalin
 
                     this.Session.SearchKeyword = "";
                     this.Session.Category = this.Category.Text;
-                    this.Session.TargetLimit = Convert.ToInt32(this.LimitResults.Text);
+                    if (StringHelper.IsNumber(this.LimitResults.Text)) this.Session.TargetLimit = Convert.ToInt32(this.LimitResults.Text);
                     this.Session.ListIds = TreeviewHelper.Descendants(this.SaveToList.Nodes)
                         .Where(n => n.Checked)
                         .Select(n => n.Name)
@@ -97,6 +97,7 @@ namespace Obsalin
             catch (Exception ex)
             {
                 this.AddLog(string.Format(global::Module1.SERT("䋳ⴶ卲䈭ㅦ強〉弛刺嫷偙媳倢倷倪呓", 976524781), step, ex.Message), global::Module1.SERT("ỹổừễỿ巕儐儛嬞儞", 239876100), true);
+                this.StopScrape();
             }
         }
 

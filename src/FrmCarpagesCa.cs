@@ -112,7 +112,7 @@ namespace Obsalin
 			{
 				using (var frmInput = new FrmInputToList())
 				{
-					frmInput.CategoryId = this.Session.Category.Split(',')[1];
+					frmInput.CategoryId = this.Session.Category.Split(',').Last();
 					frmInput.FrmMenu = FrmMenu;
 					if (frmInput.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 					{
@@ -456,6 +456,7 @@ namespace Obsalin
 						if (idx > -1)
 						{
 							var snt = this.SaveToList.Nodes[idx] as UITreeNode;
+							snt.Nodes.Clear();
 							for (int i = 0; i < lstInsert.Count; i++)
 							{
 								var mnbSchd = lstInsert[i];
@@ -466,7 +467,7 @@ namespace Obsalin
 								tn.Type = mnbSchd.StsNoId == 0;
 								tn.Checked = this.Session.ListIds.Contains(tn.Name);
 								tn.ImageIndex = mnbSchd.StsNoId == 1 ? 1 : Sunny.UI.BaseConfig<AppConfig>.Current.TlOwnSch == mnbSchd.TlName ? 0 : 2;
-								this.Session.Sessions.Add(mnbSchd);
+								if (!this.Session.Sessions.Contains(mnbSchd)) this.Session.Sessions.Add(mnbSchd);
 								snt.Nodes.Add(tn);
 								snt.Expand();
 							}
@@ -494,7 +495,7 @@ namespace Obsalin
 							tn.Name = recAplSes.TlName;
 							tn.Text = recAplSes.FlNaCoId;
 							tn.RightText = recAplSes.SchName;
-							tn.Type = recAplSes.StsNoId == 3;
+							tn.Type = recAplSes.StsNoId == 0;
 							tn.Checked = this.Session.ListIds.Contains(tn.Name);
 							tn.ImageIndex = recAplSes.StsNoId == 1 ? 1 : Sunny.UI.BaseConfig<AppConfig>.Current.TlOwnSch == recAplSes.TlName ? 1 : 0;
 							snt.Nodes.Add(tn);

@@ -116,6 +116,8 @@ namespace Obsalin
             catch (Exception ex)
             {
                 App.Debug(string.Format("btnOK_Click({0}): {1}", errStep, ex.Message), "ERR");
+                this.ShowWarningDialog(ex.Message, false);
+                this.DialogResult = DialogResult.None;
             }
         }
 
@@ -154,7 +156,7 @@ namespace Obsalin
             LblOptions.Text = t.Options;
             IsSaveOnlyHasPhone.Text = t.IsSaveOnlyHasPhone;
             LblInterval.Text = t.Interval;
-            LblIntervalList.Text = t.GetDetail;
+            LblIntervalList.Text = t.GetList;
             LblIntervalNextPage.Text = t.NextPage;
             LblIntervalDetail.Text = t.GetDetail;
             LblSecond1.Text = t.Seconds;

@@ -37,6 +37,7 @@ public class AppConfig : BaseConfig<AppConfig>
     public string Stop { get; set; } = "Stop";
     public string ReadyToStart { get; set; } = "Ready to start";
     public string SessionNotCompleted { get; set; } = "The last session of the tool was not completed. Continue it?";
+    public string GetList { get; set; } = "Get list";
     public string GetDetail { get; set; } = "Get detail";
     public string DuplicateData { get; set; } = "duplicate data, skipped";
     public string Completed { get; set; } = "The tool has completed its work.";

@@ -20,7 +20,7 @@ namespace Obsalin
         public string ExtId { get; set; }
         public string Country { get; set; }
         public string Address { get; set; }
-        public string City { get; set; }
+        public string City { get; set; } = "";
         public string Postal { get; set; }
         public string Phone { get; set; }
         public string Phone2 { get; set; }

@@ -29,6 +29,7 @@ namespace Obsalin.Tests
             {
                 tool.ShortWaits();
                 tool.Get<TextBox>("LimitResults").Text = "3";
+                tool.Get<TextBox>("LimitResults").Text = "";
                 var list = tool.CheckFirstList();
                 tool.Click("BtnProses");
                 Assert.Equal("Stop", tool.Get<Button>("BtnProses").Text);
@@ -38,7 +39,7 @@ namespace Obsalin.Tests
                 Tool.Pump(() => tool.Logged(Message.CannotFindTitle));
                 Assert.Equal(new[] { "a1", "a2", "b1" }.Select(a => Tool.Url("used-cars/" + a + ".html")), tool.Session.Targets.Select(t => t.Url));
                 Assert.True(tool.Logged("Page 2: 3/3"));
-                Assert.Equal(Tool.Url("used-cars/a1.html"), tool.Browser.WebView.Source.ToString());
+                Assert.True(tool.Logged("Get detail 1/3 A1"));
             }
         }
 
@@ -76,7 +77,7 @@ namespace Obsalin.Tests
         }
 
         [Fact]
-        public void GetDetailOpensEachTargetAndStopsWhereTheHiddenTitleIsMissing()
+        public void GetDetailOpensEachTargetPastPagesWithoutTheHiddenTitleThenEndsTheRun()
         {
             using (var tool = new Tool())
             {
@@ -86,7 +87,10 @@ namespace Obsalin.Tests
                 Tool.Pump(() => detail.IsCompleted);
                 Assert.True(tool.Logged("Get detail 1/2 b2"));
                 Assert.True(tool.Logged(Message.CannotFindTitle));
-                Assert.Equal(Tool.Url("used-cars/b2.html"), tool.Browser.WebView.Source.ToString());
+                Assert.True(tool.Logged("Get detail 2/2 a1"));
+                Assert.False(tool.Session.IsProcessing);
+                Assert.Equal("Start", tool.Get<Button>("BtnProses").Text);
+                Tool.Pump(() => tool.Browser.WebView.Source.ToString() == Tool.Url("used-cars/a1.html"));
             }
         }
 

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Obsalin.ListService;
 using Obsalin.Server;
 using Sunny.UI;
 using Xunit;
@@ -24,6 +25,31 @@ namespace Obsalin.Tests
                 container.Panel2Collapsed = true;
                 tool.Call("BtnAddList_Click", null, System.EventArgs.Empty);
                 Tool.Pump(() => !container.Panel2Collapsed);
+            }
+        }
+
+        [Fact]
+        public void PremiumAddOpensTheListFormForAOneValueCategoryAndRefreshShowsEachListOnce()
+        {
+            ListServer.SetPremiumForTest(true);
+            try
+            {
+                using (var tool = new Tool())
+                {
+                    Assert.Equal("Save to list", Tool.Answer(() => tool.Click("BtnAddList"), DialogResult.Cancel));
+                    tool.Session.Sessions.Add(new MyObsaLinSchedule { CategoryId = tool.Session.Category, MyObsaLinId = 7, FlNaCoId = "Premium list" });
+                    var premium = tool.Get<UIComboTreeView>("SaveToList").Nodes["Obsalin"];
+                    tool.Click("BtnRefreshList");
+                    Tool.Pump(() => premium.Nodes.Count > 0);
+                    tool.Click("BtnRefreshList");
+                    Tool.Wait(300);
+                    Assert.Single(premium.Nodes);
+                    Assert.Single(tool.Session.Sessions);
+                }
+            }
+            finally
+            {
+                ListServer.SetPremiumForTest(false);
             }
         }
 

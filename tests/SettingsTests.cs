@@ -63,6 +63,29 @@ namespace Obsalin.Tests
             }
         }
 
+        [Fact]
+        public void AWaitTooLargeKeepsTheDialogOpenWithAWarningAndCancelDiscardsEveryEdit()
+        {
+            using (var tool = new Tool())
+            {
+                Tool.Answer(() => tool.Call("BtnSetting_Click", null, EventArgs.Empty), DialogResult.Cancel, dialog =>
+                {
+                    Field<ComboBox>(dialog, "PhoneFormat").SelectedIndex = 2;
+                    Field<CheckBox>(dialog, "IsSaveOnlyHasPhone").Checked = true;
+                    Field<TextBox>(dialog, "IntervalNextPageMin").Text = "7";
+                    Field<TextBox>(dialog, "IntervalDetailMax").Text = "99999999999";
+                    var warning = Tool.Answer(() => Field<Button>(dialog, "btnOK").PerformClick(), DialogResult.OK);
+                    Assert.Contains("too large", warning);
+                    Assert.Equal(DialogResult.None, dialog.DialogResult);
+                });
+
+                var settings = tool.Session.Settings;
+                Assert.Equal("", settings.PhoneFormat);
+                Assert.False(settings.IsSaveOnlyHasPhone);
+                Assert.Equal(1, settings.IntervalNextPageMin);
+            }
+        }
+
         private static T Field<T>(Form dialog, string name)
         {
             for (var type = dialog.GetType(); type != null; type = type.BaseType)
