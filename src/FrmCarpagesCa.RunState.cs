@@ -11,16 +11,10 @@ namespace Obsalin
     {
         private void UpdateControlStates()
         {
-            #region Tambah I365s1_
-
             this.BtnContinue.Visible = false;
-
-            #endregion Tambah I365s1_
 
             if (Session.LastProcess == Module1.SERT("", 965261802))
             {
-                #region Tambah I365s1_
-
                 this.Category.Enabled = false;
                 this.LimitResults.Enabled = false;
                 this.SaveToList.Enabled = false;
@@ -36,19 +30,13 @@ namespace Obsalin
                 timerSaveSetting.Enabled = true;
                 this.timerSaveToDb.Enabled = true;
 
-                #endregion Tambah I365s1_
-
                 this.GetDetail();
             }
         }
         private void HideWaitingIndicator()
         {
-            #region Tambah I365s1_
-
             this.TimerWaiting.Stop();
             this.Waiting.Visible = false;
-
-            #endregion Tambah I365s1_
         }
         private void ApplyUrlFilter()
         {
@@ -69,8 +57,6 @@ namespace Obsalin
         }
         private void ApplyRunningState()
         {
-            #region Tambah I365s1_
-
             this.IsApplyingRunningState = true;
             this.Session.IsStopScroll = true;
             this.Session.IsProcessing = false;
@@ -91,8 +77,6 @@ namespace Obsalin
             Session.LastUpdate = DateTime.Now;
             SaveSession(false);
             this.IsApplyingRunningState = false;
-
-            #endregion Tambah I365s1_
         }
         private void AdvanceProgress()
         {
