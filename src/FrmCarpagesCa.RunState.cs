@@ -9,7 +9,7 @@ namespace Obsalin
 {
     public partial class FrmCarpagesCa : FrmWithCallBack
     {
-        private void UpdateControlStates()
+        private void ContinueScrape()
         {
             this.BtnContinue.Visible = false;
 
@@ -55,9 +55,9 @@ namespace Obsalin
             runner.State = -1;
             runner.Builder.Start(ref runner);
         }
-        private void ApplyRunningState()
+        private void ApplyStoppedState()
         {
-            this.IsApplyingRunningState = true;
+            this.IsApplyingStoppedState = true;
             this.Session.IsStopScroll = true;
             this.Session.IsProcessing = false;
             this.Category.Enabled = true;
@@ -76,7 +76,7 @@ namespace Obsalin
             this.timerSaveToDb.Enabled = false;
             Session.LastUpdate = DateTime.Now;
             SaveSession(false);
-            this.IsApplyingRunningState = false;
+            this.IsApplyingStoppedState = false;
         }
         private void AdvanceProgress()
         {

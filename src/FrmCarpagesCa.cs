@@ -32,7 +32,7 @@ namespace Obsalin
 		private AppSession Session;
 		private WebView2DevToolsContext Driver;
 		private bool IsLastSessionNotCompleted;
-		private bool IsApplyingRunningState;
+		private bool IsApplyingStoppedState;
 		private DateTime LastUpdateSession;
 		private List<string> LstStr;
 		private readonly HtmlParser Parser;
@@ -103,7 +103,7 @@ namespace Obsalin
 
 		private void BtnContinue_Click(object sender, EventArgs e)
 		{
-			this.Invoke(new Action(UpdateControlStates));
+			this.Invoke(new Action(ContinueScrape));
 		}
 
 		private async void BtnAddList_Click(object sender, EventArgs e)
@@ -127,12 +127,12 @@ namespace Obsalin
 				if (MainContainer.Panel2Collapsed)
 				{
 					int w = BtnAddList.Width;
-					int s = BtnAddList.Height;
+					int h = BtnAddList.Height;
 					SaveSession(false);
 					SaveToMyObsaLin();
 					MainContainer.Panel2Collapsed = false;
 					BtnAddList.Width = w;
-					BtnAddList.Height = s;
+					BtnAddList.Height = h;
 				}
 			}
 		}
@@ -275,16 +275,16 @@ namespace Obsalin
 		//#region Method
 		private void SetupBrowser()
 		{
-			var sessFolder = 0;
+			var step = 0;
 			try
 			{
-				sessFolder = 1;
-				string sef = App.PathSessions + Account.Code + "\\sess" + this.Account.Id + "\\";
+				step = 1;
+				string sessionFolder = App.PathSessions + Account.Code + "\\sess" + this.Account.Id + "\\";
 				string categoryId = GetCategoryId(Session.Category);
 				string url = UrlUtama + "/" + categoryId;
 				var cfg = new ObsalinBrowserConfig
 				{
-					SessionFolder = sef,
+					SessionFolder = sessionFolder,
 					OpeningUrl = url,
 					AutoInitBrowser = false,
 					AutoInitDriver = false,
@@ -295,25 +295,25 @@ namespace Obsalin
 				};
 
 				Browser = new AxBrowser(cfg);
-				sessFolder = 2;
+				step = 2;
 				Browser.BrowserInitiated += OnBrowserInitiated;
 				Browser.BrowserReady += OnBrowserReady;
 				Browser.DriverInitiated += OnDriverInitiated;
 				Browser.ResponseFiltered += OnResponseFiltered;
 				Browser.WebView.SourceChanged += (sender, e) => OnUrlChanged(sender, Browser.WebView.Source.ToString());
-				sessFolder = 3;
+				step = 3;
 				MainContainer.Panel1.Controls.Add(Browser.WebView);
 			}
 			catch (Exception e)
 			{
-				string mes = string.Format("Setup Bowser: {0} - {1}", sessFolder, e.Message);
+				string mes = string.Format("Setup Bowser: {0} - {1}", step, e.Message);
 				AddLog(mes, "E", true);
 			}
 		}
 
 		private void StopScrape()
 		{
-			this.Invoke(new Action(ApplyRunningState));
+			this.Invoke(new Action(ApplyStoppedState));
 		}
 
 		public async void SaveSession(bool SaveData = false)
@@ -328,7 +328,7 @@ namespace Obsalin
 			{
 				this.Session.StatusCode = 2;
 				Session.SessLastProceed = 0;
-				if (!IsApplyingRunningState) StopScrape();
+				if (!IsApplyingStoppedState) StopScrape();
 			}
 
 			if (Session.SessLastProceed <= 0)
@@ -352,10 +352,10 @@ namespace Obsalin
 			if (Session.MyObsaLinId > 0 || CallFromRefresh && isBtnExist)
 			{
 				await SQLite.DeleteAllAsync<AppsSession>(BaseConfig<AppConfig>.Current.SQLiteQur);
-				long fagIdAplSes = 0;
-				if (Session.MyObsaLinId > 0) fagIdAplSes = Session.MyObsaLinId;
+				long myObsaLinId = 0;
+				if (Session.MyObsaLinId > 0) myObsaLinId = Session.MyObsaLinId;
 				var lstAplSes = await Server.ObsalinServer.ListAll(AppsSession.Fields.Code.ToString(),
-					Sunny.UI.BaseConfig<AppConfig>.Current.ToolCode, fagIdAplSes, this.Session.Category,
+					Sunny.UI.BaseConfig<AppConfig>.Current.ToolCode, myObsaLinId, this.Session.Category,
 					isBtnExist);
 
 				if (Session.MyObsaLinId <= 0)

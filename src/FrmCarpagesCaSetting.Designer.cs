@@ -430,7 +430,7 @@ namespace Obsalin {
       this.Name = "FrmCarpagesCaSetting";
       this.StartPosition = FormStartPosition.CenterParent;
       this.Text = "";
-      this.Load += new EventHandler(this.FrmInstagramSetting_Load);
+      this.Load += new EventHandler(this.FrmCarpagesCaSetting_Load);
       this.Tab1.ResumeLayout(false);
       this.TabOptions.ResumeLayout(false);
       this.TabFilters.ResumeLayout(false);

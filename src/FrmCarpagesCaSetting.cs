@@ -66,7 +66,7 @@ namespace Obsalin
             if (SdhInit) SetFilterPhoneInitial();
         }
 
-        private void FrmInstagramSetting_Load(object sender, EventArgs e)
+        private void FrmCarpagesCaSetting_Load(object sender, EventArgs e)
         {
             this.SetCfg(this.Session.Settings);
             SdhInit = true;
