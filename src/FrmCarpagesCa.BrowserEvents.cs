@@ -17,8 +17,8 @@ namespace Obsalin
                     await Profile.ClearBrowsingDataAsync();
                     CoreWebView2CookieManager CookieManager = Browser.WebView.CoreWebView2.CookieManager;
                     CookieManager.DeleteAllCookies();
-                    var result = await Browser.WebView.CoreWebView2.ExecuteScriptAsync("window.localStorage.clear()");
-                    result = await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync(Module1.SERT("하바장조", 319268018), Module1.SERT("⥖⥐", 1572809005));
+                    await Browser.WebView.CoreWebView2.ExecuteScriptAsync("window.localStorage.clear()");
+                    await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync(Module1.SERT("하바장조", 319268018), Module1.SERT("⥖⥐", 1572809005));
                     UIMessageTip.ShowOk($"{BaseConfig<AppConfig>.Current.Successfully}", -1, null, null, false);
                     await Browser.NavigateToAsync(Browser.WebView.Source.ToString());
                 }

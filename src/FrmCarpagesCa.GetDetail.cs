@@ -34,9 +34,7 @@ namespace Obsalin
 
                 lastActionId = 2;
 
-                var tlist = Session.Targets.ToList();
-
-                foreach (var rw in tlist)
+                foreach (var target in Session.Targets.ToList())
                 {
                     if (!this.Session.IsProcessing)
                     {
@@ -45,7 +43,7 @@ namespace Obsalin
 
                     lastActionId = 3;
 
-                    var li = rw.Adapt<Lead>();
+                    var li = target.Adapt<Lead>();
 
                     index++;
 

@@ -208,10 +208,6 @@ namespace Obsalin
 
                 }
 
-
-
-                newUrlFilter = null;
-
             }
 
             else

@@ -306,8 +306,7 @@ namespace Obsalin
 			}
 			catch (Exception e)
 			{
-				string mes = string.Format("Setup Bowser: {0} - {1}", step, e.Message);
-				AddLog(mes, "E", true);
+				AddLog(string.Format("Setup Bowser: {0} - {1}", step, e.Message), "E", true);
 			}
 		}
 
@@ -436,7 +435,7 @@ namespace Obsalin
 						int idx = this.SaveToList.Nodes.IndexOfKey(SaveMenu.Obsalin.ToString());
 						if (idx > -1)
 						{
-							var snt = this.SaveToList.Nodes[idx] as UITreeNode;
+							var snt = this.SaveToList.Nodes[idx];
 							snt.Nodes.Clear();
 						}
 					}
@@ -455,7 +454,7 @@ namespace Obsalin
 						int idx = this.SaveToList.Nodes.IndexOfKey(SaveMenu.Obsalin.ToString());
 						if (idx > -1)
 						{
-							var snt = this.SaveToList.Nodes[idx] as UITreeNode;
+							var snt = this.SaveToList.Nodes[idx];
 							snt.Nodes.Clear();
 							for (int i = 0; i < lstInsert.Count; i++)
 							{
@@ -485,7 +484,7 @@ namespace Obsalin
 					var st = this.SaveToList.Nodes.IndexOfKey(SaveMenu.Normal.ToString());
 					if (st > -1)
 					{
-						var snt = this.SaveToList.Nodes[st] as UITreeNode;
+						var snt = this.SaveToList.Nodes[st];
 						snt.Nodes.Clear();
 						for (int i = 0; i < dt.Count; i++)
 						{
